@@ -101,6 +101,7 @@ namespace Planar {
 		public float envDrag = 0.01f;
 		public	int brightness;
 		console con;
+		Plugs plugs;
 		public bool showMenu;
 		public bool loading;
 		public float envShake;

@@ -22,6 +22,7 @@ namespace Planar {
 			// The InitializeComponent() call is required for Windows Forms designer support.
 			//
 			InitializeComponent();
+			plugs = new Plugs(this);
 			init();
 		}
 		public void init() {
@@ -299,7 +300,7 @@ namespace Planar {
 					nextLevel = s.Substring(line[0].Length + 1);
 					break;
 				case "level_alias":
-					addToLevelList(curLevel, s.Substring(12));
+					addToLevelList(s.Substring(12), curLevel);
 					emptyRender("alias");
 					renders.Add("alias", funcs.renderGLText(s.Substring(12), font1, PlanarBlue));
 					break;
@@ -476,7 +477,7 @@ namespace Planar {
 				}
 			} else {
 				if (s.StartsWith("no_varify")) {
-					line = s.Substring(10).Split(' ');
+					line = (s = s.Substring(10)).Split(' ');
 				}
 				else {
 					s = varify(s);
@@ -491,6 +492,9 @@ namespace Planar {
 						break;
 					case "exec_file":
 						execFile(s.Substring(10));
+						break;
+					case "load_plug":
+						plugs.loadPlug(line[1], line[2]);
 						break;
 					case "call":
 						call(s.Substring(5));
@@ -513,6 +517,8 @@ namespace Planar {
 							exec(s.Substring(19 + line[1].Length + line[2].Length + line[3].Length));
 						break;
 					case "if_key_down":
+						if (keysDown[(int)Enum.Parse(typeof(Keys), line[1])])
+							exec(s.Substring(13 + line[1].Length));
 						break;
 					case "die":
 						die(player);
@@ -905,7 +911,7 @@ namespace Planar {
 			}
 		}
 		public void call(string s) {
-			
+			plugs.exec(s.Substring(0, s.IndexOf(' ')), s.Substring(s.IndexOf(' ') + 1));
 		}
 		public void req(string s) {
 			string[] line = s.Split(' ');
@@ -1543,7 +1549,7 @@ namespace Planar {
 		}
 		public void trigger(PointF loc, SizeF size, bool invoked, body bdy) {
 			List<string> scriptsToInvoke = new List<string>();
-			for (int i = boundries.Count - 1; i > 0; i--) {
+			for (int i = boundries.Count - 1; i >= 0; i--) {
 				Boundry b = boundries[i];
 				if (b.trigger != "" && b.invoked == invoked && !bdy.containsLine(b)) {
 					if (checkContact(b.p1, b.p2, loc, new PointF(loc.X, loc.Y + size.Height)))
@@ -1566,7 +1572,7 @@ namespace Planar {
 		public void bodyTrigger(body bdy, float offsetX, float offsetY, bool invoked) {
 			if (bdy.areas.ContainsKey(bdy.state)) {
 				List<string> scriptsToInvoke = new List<string>();
-				for (int i = boundries.Count - 1; i > 0; i--) {
+				for (int i = boundries.Count - 1; i >= 0; i--) {
 					Boundry b = boundries[i];
 					if (b.trigger != "" && b.invoked == invoked && !bdy.containsLine(b)) {
 						foreach (RectangleF r in bdy.areas[bdy.state].rects) {
@@ -2050,7 +2056,7 @@ namespace Planar {
 			}
 		}
 		public void dustLoop() {
-			for (int i = dusts.Count - 1; i > 0; i--) {
+			for (int i = dusts.Count - 1; i >= 0; i--) {
 				if (rnd.Next(10) == 1)
 					dusts.RemoveAt(i);
 				else {
@@ -2550,6 +2556,11 @@ namespace Planar {
 				line = 0;
 			}
 			public void inc() {
+				if (wait > 0) {
+					wait--;
+					return;
+				}
+				wait = -1;
 				while (true) {
 					if (line == -1)
 						return;
@@ -2563,13 +2574,8 @@ namespace Planar {
 							line = -1;
 						return;
 					}
-					if (wait == -1) {
-						wait = int.Parse(lines[line].Substring(5));
-						break;
-					}
-					if (wait != 0)
-						break;
-					wait = -1;
+					wait = int.Parse(lines[line].Substring(5));
+					break;
 				}
 				wait--;
 			}
