@@ -24,11 +24,13 @@ public class game : MainForm {
 	public const string art = "data/img/player.png:1\n";
 	// the game started on a level0 of the test's own (the shared player setup, a background, the text)
 	public static game level(string text, int ticks = 30) {
-		game g = make();
+		return make().play(text, ticks);
+	}
+	public game play(string text, int ticks = 30) {
 		write("data/levels/level0.txt", "load_file data/loads/normal.txt\nbgimg data/img/bg.png\n" + text);
-		g.start();
-		g.run(ticks);
-		return g;
+		start();
+		run(ticks);
+		return this;
 	}
 	public static void write(string path, string text) {
 		Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));

@@ -2306,6 +2306,8 @@ namespace Planar {
 				retVal.imgsGL = imgsGL;
 				retVal.delays = delays;
 				retVal.loopBack = loopBack;
+				retVal.maxRunTime = maxRunTime;
+				retVal.repeat = repeat;
 				return retVal;
 			}
 			public animg() {
