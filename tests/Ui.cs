@@ -162,8 +162,8 @@ public class UiTests {
 
 	[Fact]
 	public void PlugsLoadAndAreCalled() {
-		game g = game.level(floor, 0);
-		g.exec("load_plug " + typeof(testplug.testplug).Assembly.Location + " testplug");
+		game g = game.make("load_plug " + typeof(testplug.testplug).Assembly.Location + " testplug\n").play(floor, 0);
+		g.exec("editor_mode true");
 		g.exec("call testplug hello plug");
 		Assert.Equal("hello plug", g.s("plug"));
 	}

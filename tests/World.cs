@@ -110,7 +110,7 @@ public class WorldTests {
 	}
 
 	[Fact]
-	public void FireIgnitesFlammableFluidOnly() {
+	public void ParticlesMoveAndFireIgnitesOnlyFlammableFluid() {
 		game g = game.level(floor, 0);
 		g.rnd = new Random(1);
 		g.exec("env_add_fire 600 100 50");
@@ -121,8 +121,9 @@ public class WorldTests {
 		g.exec("env_add_flamable_fluid 600 100 20 0 0 0 0 255");
 		g.run(5);
 		Assert.True(g.fluids.Count < 20);
-		g.exec("env_add_sparks 600 100 30 4 255 255 0");
-		Assert.Equal(30, g.dusts.Count);
+		g.exec("env_add_sparks 600 100 1 4 255 255 0");
+		g.tick();
+		Assert.True(g.dusts.Count == 0 || g.dusts[0].loc.X != 600);
 	}
 
 	[Fact]

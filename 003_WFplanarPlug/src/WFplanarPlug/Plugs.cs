@@ -23,10 +23,10 @@ namespace Planar
            Assembly asm = Assembly.LoadFrom(filename);
 
            Type t = asm.GetType(alias+"."+alias);
-           types.Add(alias, t);
+           types[alias] = t;
 
            MethodInfo execMI = t.GetMethod("exec");
-           execMIs.Add(alias, execMI);
+           execMIs[alias] = execMI;
 
            MethodInfo mi = t.GetMethod("init");
            mi.Invoke(null, new object[] { main });
