@@ -7,11 +7,10 @@ using Xunit;
 
 // job 6: the command language's values, loops, conditions and changes
 public class CommandTests {
-	const string floor = "player_start 100 300\nline 0 0 400 1200 400\n";
 
 	[Fact]
 	public void ExpressionGivesItsValueAndABadOneDropsTheLine() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.exec("set_point a 12.5 4");
 		g.exec("set_point b {p[a.x]+10} {2*3}");
 		Assert.Equal(new PointF(22.5f, 6), g.points["b"]);
@@ -23,7 +22,7 @@ public class CommandTests {
 
 	[Fact]
 	public void ValuesFillTheLine() {
-		game g = game.level(floor + "named bob common_body_at walker 150 330\n");
+		game g = game.level(game.floor + "named bob common_body_at walker 150 330\n");
 		g.exec("set_cname cb");
 		g.exec("set_string n <cname> <cbody> <tbody> s[n]");
 		Assert.Equal("cb player bob s[n]", g.s("n"));
@@ -42,7 +41,7 @@ public class CommandTests {
 
 	[Fact]
 	public void LoopsRunForEachNumberAndBody() {
-		game g = game.level(floor + "named bob common_body_at walker 150 100\nnamed sue common_body_at walker 250 100\n", 0);
+		game g = game.level(game.floor + "named bob common_body_at walker 150 100\nnamed sue common_body_at walker 250 100\n", 0);
 		g.exec("for 3 set_point p<num> <num> 1");
 		Assert.Equal(new PointF(2, 1), g.points["p2"]);
 		Assert.Equal(3, g.points.Count);
@@ -54,7 +53,7 @@ public class CommandTests {
 
 	[Fact]
 	public void ConditionsRunTheRestOnlyWhenTheyHold() {
-		game g = game.level(floor + "named bob common_body_at walker 220 140\n", 0);
+		game g = game.level(game.floor + "named bob common_body_at walker 220 140\n", 0);
 		g.exec("if_rnd 1 set_string rnd yes");
 		g.exec("if_rnd -1 set_string rnd no");
 		Assert.Equal("yes", g.s("rnd"));
@@ -69,7 +68,7 @@ public class CommandTests {
 
 	[Fact]
 	public void IfKeyDownRunsTheRestWhileTheKeyIsDown() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.exec("if_key_down Space set_string k up");
 		Assert.Null(g.s("k"));
 		g.down(Keys.Space);
@@ -82,7 +81,7 @@ public class CommandTests {
 
 	[Fact]
 	public void ChangesLinesObjectsAndBodies() {
-		game g = game.level(floor + "named gate line 0 10 10 20 10\nnamed box b_obj 0 0 data/img/player.png:1\nnamed bob common_body_at walker 500 100\n", 0);
+		game g = game.level(game.floor + "named gate line 0 10 10 20 10\nnamed box b_obj 0 0 data/img/player.png:1\nnamed bob common_body_at walker 500 100\n", 0);
 		g.exec("move_line gate 5 -5");
 		Assert.Equal(new PointF(25, 5), g.getBoundry("gate").p2);
 		g.exec("set_line_loc gate 0 0 0 1");
@@ -123,7 +122,7 @@ public class CommandTests {
 
 	[Fact]
 	public void EnvironmentMovesTheWorld() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.exec("set_env_gravity 2");
 		g.exec("set_env_drag 0");
 		g.tick();
@@ -139,7 +138,7 @@ public class CommandTests {
 	public void ReqPrintsIntoTheConsole() {
 		game g = game.make();
 		game.write("s.txt", "wait 1\nret\n");
-		g.play(floor + "named box b_obj 1 2 data/img/player.png:1\nnamed sc script s.txt\n", 0);
+		g.play(game.floor + "named box b_obj 1 2 data/img/player.png:1\nnamed sc script s.txt\n", 0);
 		g.exec("req body_info player");
 		g.exec("req body_list");
 		g.exec("req obj_info box");
@@ -151,7 +150,7 @@ public class CommandTests {
 
 	[Fact]
 	public void CloseEndsTheGame() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.Show();
 		g.exec("close");
 		Assert.True(g.IsDisposed);

@@ -7,7 +7,6 @@ using Xunit;
 
 // jobs 1 to 4: start, play, lose and win, the plane's rotation
 public class GameTests {
-	const string floor = "player_start 100 300\nline 0 0 400 1200 400\n";
 
 	[Fact]
 	public void StartsOnTheShippedLevel() {
@@ -33,7 +32,7 @@ public class GameTests {
 
 	[Fact]
 	public void RunsJumpsAndLands() {
-		game g = game.level(floor);
+		game g = game.level(game.floor);
 		g.down(Keys.Right);
 		g.run(10);
 		Assert.Equal("run", g.player.state);
@@ -59,7 +58,7 @@ public class GameTests {
 
 	[Fact]
 	public void StepsUpASmallLedgeButNotAWall() {
-		game g = game.level(floor + "line 0 150 397 600 397\nline 0 150 397 150 400\nline 0 300 200 300 397\n");
+		game g = game.level(game.floor + "line 0 150 397 600 397\nline 0 150 397 150 400\nline 0 300 200 300 397\n");
 		g.down(Keys.L);
 		g.run(60);
 		Assert.Equal(357, g.player.loc.Y, 0);
@@ -71,7 +70,7 @@ public class GameTests {
 		game g = game.level("player_start 100 300\nline 0 0 340 400 440\n", 60);
 		Assert.True(g.player.onGround);
 		Assert.Contains(g.player.subState, new[] { "leftslope", "rightslope" });
-		g = game.level(floor, 60);
+		g = game.level(game.floor, 60);
 		Assert.Equal("", g.player.subState);
 	}
 
@@ -86,7 +85,7 @@ public class GameTests {
 
 	[Fact]
 	public void RedLineKillsAndTheLevelReloads() {
-		game g = game.level(floor + "line 1 200 300 200 400\nbody_killed player set_cname killed\n");
+		game g = game.level(game.floor + "line 1 200 300 200 400\nbody_killed player set_cname killed\n");
 		g.down(Keys.Right);
 		g.run(20);
 		Assert.True(g.player.dead);
@@ -104,7 +103,7 @@ public class GameTests {
 
 	[Fact]
 	public void GreenLineWinsAndTheNextLevelLoads() {
-		game g = game.level(floor + "line 2 90 350 130 350\nnext_level data/levels/two.txt\n", 20);
+		game g = game.level(game.floor + "line 2 90 350 130 350\nnext_level data/levels/two.txt\n", 20);
 		game.write("data/levels/two.txt", "load_file data/loads/normal.txt\nplayer_start 5 5\n");
 		Assert.True(g.player.win);
 		Assert.Equal("win", g.player.state);
@@ -115,21 +114,21 @@ public class GameTests {
 
 	[Fact]
 	public void LevelAliasIsListedOnce() {
-		game g = game.level(floor + "level_alias First\n", 1);
+		game g = game.level(game.floor + "level_alias First\n", 1);
 		g.loadLine("level_alias First");
 		Assert.Equal(new[] { "", "First::data/levels/level0.txt" }, File.ReadAllLines("levels.txt"));
 	}
 
 	[Fact]
 	public void TurningLineRotatesThePlane() {
-		game g = game.level(floor + "line 3 90 350 130 350 90\n", 20);
+		game g = game.level(game.floor + "line 3 90 350 130 350 90\n", 20);
 		Assert.Equal(90, g.planeAngle);
 		Assert.Equal(g.boundries[0].p1.X, g.boundries[0].p2.X, 0);
 	}
 
 	[Fact]
 	public void QAndETurnThePlaneOnlyWithCanRotate() {
-		game g = game.level(floor);
+		game g = game.level(game.floor);
 		g.down(Keys.Q);
 		Assert.Equal(0, g.planeAngle);
 		g.loadLine("can_rotate true");

@@ -10,8 +10,9 @@ public class game : MainForm {
 		string src = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../003_WFplanarPlug"));
 		string dir = Path.Combine(Path.GetTempPath(), "planar-" + Guid.NewGuid());
 		foreach (string f in Directory.GetFiles(Path.Combine(src, "data"), "*", SearchOption.AllDirectories)) {
-			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, f.Substring(src.Length + 1))));
-			File.Copy(f, Path.Combine(dir, f.Substring(src.Length + 1)));
+			string to = Path.Combine(dir, f.Substring(src.Length + 1));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
 		}
 		File.Copy(Path.Combine(src, "levels.txt"), Path.Combine(dir, "levels.txt"));
 		File.WriteAllText(Path.Combine(dir, "startup.txt"), "set_use_opengl false\n" + startup);
@@ -22,6 +23,8 @@ public class game : MainForm {
 		return new game();
 	}
 	public const string art = "data/img/player.png:1\n";
+	// the player's start above a floor that spans the background
+	public const string floor = "player_start 100 300\nline 0 0 400 1200 400\n";
 	// the game started on a level0 of the test's own (the shared player setup, a background, the text)
 	public static game level(string text, int ticks = 30) {
 		return make().play(text, ticks);

@@ -8,7 +8,6 @@ using Xunit;
 
 // jobs 11 to 16: sound, key maps, the console, the menu, the level editor, plug-ins
 public class UiTests {
-	const string floor = "player_start 100 300\nline 0 0 400 1200 400\n";
 
 	// ALSA's own file plugin stands in for a sound card: what is played lands in played.raw
 	static string played;
@@ -50,7 +49,7 @@ public class UiTests {
 	public void LevelSoundsPlay() {
 		game g = game.make();
 		wav("beep.wav");
-		g.play(floor + "named beep sound beep.wav\nbody_sound player +run beep.wav\n");
+		g.play(game.floor + "named beep sound beep.wav\nbody_sound player +run beep.wav\n");
 		g.exec("sound_play beep");
 		Assert.True(sounded());
 		g.exec("sound_off");
@@ -87,7 +86,7 @@ public class UiTests {
 
 	[Fact]
 	public void KeyMapsRunTheirCommandAndReportErrors() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.exec("map_key K set_string k down");
 		g.exec("map_key B set_line_type nothing 1");
 		g.down(Keys.K);
@@ -107,7 +106,7 @@ public class UiTests {
 
 	[Fact]
 	public void ConsoleRunsWhatIsTyped() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.down(Keys.Escape);
 		console c = g.con();
 		Assert.True(c.Visible);
@@ -123,7 +122,7 @@ public class UiTests {
 
 	[Fact]
 	public void ReturnPausesAndResumes() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.down(Keys.Return);
 		Assert.True(g.showMenu);
 		g.down(Keys.Right);
@@ -138,7 +137,7 @@ public class UiTests {
 
 	[Fact]
 	public void EditorAddsLinesAndSavesALevel() {
-		game g = game.level(floor);
+		game g = game.level(game.floor);
 		g.exec("editor_mode true");
 		Assert.Equal(0, g.envGravity);
 		g.click(300, 200);
@@ -162,7 +161,7 @@ public class UiTests {
 
 	[Fact]
 	public void PlugsLoadAndAreCalled() {
-		game g = game.make("load_plug " + typeof(testplug.testplug).Assembly.Location + " testplug\n").play(floor, 0);
+		game g = game.make("load_plug " + typeof(testplug.testplug).Assembly.Location + " testplug\n").play(game.floor, 0);
 		g.exec("editor_mode true");
 		g.exec("call testplug hello plug");
 		Assert.Equal("hello plug", g.s("plug"));

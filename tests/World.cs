@@ -7,13 +7,12 @@ using Xunit;
 
 // jobs 7 to 10: scripts, triggers, the bodies a level drives, particles
 public class WorldTests {
-	const string floor = "player_start 100 300\nline 0 0 400 1200 400\n";
 
 	[Fact]
 	public void ScriptWaitHoldsItEveryPass() {
 		game g = game.make();
 		game.write("s.txt", "set_string a 1\nwait 3\nset_string b 1\n");
-		g.play(floor + "named sc script s.txt\n", 0);
+		g.play(game.floor + "named sc script s.txt\n", 0);
 		List<string> seen = new List<string>();
 		for (int i = 0; i < 15; i++) {
 			seen.Add(g.getScript("sc").curLine());
@@ -28,7 +27,7 @@ public class WorldTests {
 	public void ScriptsStopStartAndChange() {
 		game g = game.make();
 		game.write("s.txt", "set_string a <cname>\nset_string b s[q]\nret\nset_string never 1\n");
-		g.play(floor + "named sc script s.txt\n", 0);
+		g.play(game.floor + "named sc script s.txt\n", 0);
 		MainForm.script sc = g.getScript("sc");
 		Assert.Equal("set_string a player", sc.lines[0]);
 		g.run(2);
@@ -48,7 +47,7 @@ public class WorldTests {
 
 	[Fact]
 	public void FirstLineOfTheLevelTriggers() {
-		string level = "named t line 4 80 350 140 350\n" + floor + "exec set_line_trigger t set_string hit yes\n";
+		string level = "named t line 4 80 350 140 350\n" + game.floor + "exec set_line_trigger t set_string hit yes\n";
 		game g = game.level(level, 0);
 		Assert.Same(g.getBoundry("t"), g.boundries[0]);
 		g.run(20);
@@ -57,7 +56,7 @@ public class WorldTests {
 
 	[Fact]
 	public void InvokedTriggerWaitsForSpace() {
-		game g = game.level(floor + "named u line 4 110 350 110 400\nexec set_line_invoked_trigger u set_string used yes\n");
+		game g = game.level(game.floor + "named u line 4 110 350 110 400\nexec set_line_invoked_trigger u set_string used yes\n");
 		Assert.Null(g.s("used"));
 		g.down(Keys.Space);
 		Assert.Equal("yes", g.s("used"));
@@ -65,7 +64,7 @@ public class WorldTests {
 
 	[Fact]
 	public void BodiesFollowFleeAndMove() {
-		game g = game.level(floor + "named bob common_body_at walker 400 300\n");
+		game g = game.level(game.floor + "named bob common_body_at walker 400 300\n");
 		MainForm.body bob = g.getBody("bob");
 		Assert.True(bob.onGround);
 		g.exec("body_follow bob player");
@@ -87,7 +86,7 @@ public class WorldTests {
 
 	[Fact]
 	public void BodyDiesOnARedLineAndRunsItsKilledCommands() {
-		game g = game.level(floor + "named bob common_body_at walker 400 300\nline 1 450 300 450 400\nbody_killed bob set_string k yes\n");
+		game g = game.level(game.floor + "named bob common_body_at walker 400 300\nline 1 450 300 450 400\nbody_killed bob set_string k yes\n");
 		g.exec("body_go_right bob");
 		g.run(20);
 		MainForm.body bob = g.getBody("bob");
@@ -103,7 +102,7 @@ public class WorldTests {
 
 	[Fact]
 	public void RemBodyTakesItsLines() {
-		game g = game.level(floor + "named bob common_body_at walker 400 300\nline_attached bob 0 0 0 20 0\n", 0);
+		game g = game.level(game.floor + "named bob common_body_at walker 400 300\nline_attached bob 0 0 0 20 0\n", 0);
 		g.exec("rem_body bob");
 		Assert.Null(g.getBody("bob"));
 		Assert.Single(g.boundries);
@@ -111,7 +110,7 @@ public class WorldTests {
 
 	[Fact]
 	public void ParticlesMoveAndFireIgnitesOnlyFlammableFluid() {
-		game g = game.level(floor, 0);
+		game g = game.level(game.floor, 0);
 		g.rnd = new Random(1);
 		g.exec("env_add_fire 600 100 50");
 		g.exec("env_add_fluid 600 100 20 0 0 0 0 255");
@@ -128,7 +127,7 @@ public class WorldTests {
 
 	[Fact]
 	public void BurningBodyThrowsFireAndFireBurnsBodies() {
-		game g = game.level(floor + "named bob common_body_at walker 400 300\nbody_burned bob set_string burned yes\n");
+		game g = game.level(game.floor + "named bob common_body_at walker 400 300\nbody_burned bob set_string burned yes\n");
 		g.exec("set_body_burning player true");
 		g.tick();
 		Assert.NotEmpty(g.fires);
