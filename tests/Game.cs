@@ -63,6 +63,15 @@ public class GameTests {
 		g.run(60);
 		Assert.Equal(357, g.player.loc.Y, 0);
 		Assert.InRange(g.player.loc.X, 270, 280);
+		g = game.level("player_start 100 300\nline 0 0 400 1200 400\nplayer_accel 0.7\nline 0 99.9 250 99.9 400\nline 0 120.1 250 120.1 400\n" +
+			"named bob common_body_at walker 300 300\nbody_accel bob 0.7\nline 0 299.9 250 299.9 400\nline 0 320.1 250 320.1 400\n", 20);
+		g.exec("body_go_right bob");
+		g.down(Keys.Right);
+		System.Threading.Thread wedged = new System.Threading.Thread(() => g.run(5)) { IsBackground = true };
+		wedged.Start();
+		Assert.True(wedged.Join(5000));
+		Assert.Equal(100, g.player.loc.X);
+		Assert.Equal(300, g.getBody("bob").loc.X);
 	}
 
 	[Fact]

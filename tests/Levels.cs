@@ -42,6 +42,8 @@ public class LevelTests {
 		for (int i = 0; i < 5; i++)
 			copy.img.inc();
 		Assert.Equal(4, copy.img.runTime);
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
 		Assert.Equal(400, copy.img.curImg().Height);
 		for (int i = 0; i < 5; i++)
 			crate.img.inc();

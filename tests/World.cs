@@ -43,6 +43,10 @@ public class WorldTests {
 		g.exec("set_string q 7");
 		g.exec("script_varify sc");
 		Assert.Equal(new[] { "set_string c plcyer", "set_string d 7", "ret" }, sc.lines.Take(3));
+		game.write("last.txt", "set_string a 1\nset_string last 1");
+		g.loadLine("named last script last.txt");
+		g.run(2);
+		Assert.Equal("1", g.s("last"));
 	}
 
 	[Fact]

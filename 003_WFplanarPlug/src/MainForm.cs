@@ -141,6 +141,7 @@ namespace Planar {
 			objs.Clear();
 			boundries.Clear();
 			scripts.Clear();
+			emptyRender("alias");
 			planeAngle = 0;
 			planeOffset = new PointF(0, 0);
 			brightness = 150;
@@ -163,11 +164,11 @@ namespace Planar {
 			timer1.Start();
 		}
 		public void loadFile(string filename) {
-			StreamReader sr = new StreamReader(filename);
-			while (!sr.EndOfStream) {
-				loadLine(sr.ReadLine());
+			using (StreamReader sr = new StreamReader(filename)) {
+				while (!sr.EndOfStream) {
+					loadLine(sr.ReadLine());
+				}
 			}
-			sr.Close();
 		}
 		public string varify(string s) {
 			s = s.Replace("<cname>", commonName).Replace("<cbody>", curBody);
@@ -450,11 +451,11 @@ namespace Planar {
 			}
 		}
 		public void execFile(string filename) {
-			StreamReader sr = new StreamReader(filename);
-			while (!sr.EndOfStream) {
-				exec(sr.ReadLine());
+			using (StreamReader sr = new StreamReader(filename)) {
+				while (!sr.EndOfStream) {
+					exec(sr.ReadLine());
+				}
 			}
-			sr.Close();
 		}
 		public void exec(string s) {
 			string[] line;
@@ -1054,11 +1055,11 @@ namespace Planar {
 			Gl.glLoadIdentity();
 			
 			Gl.glTranslatef(300 - player.size.Width / 2 - player.loc.X, 200 - player.size.Height / 2 - player.loc.Y, 0);
+			if (envShake > 0)
+				Gl.glTranslatef(envX, envY, 0);
 			foreach (body b in bodies) {
 				if (b.disabled)
 					continue;
-				if (envShake > 0)
-					Gl.glTranslatef(envX, envY, 0);
 
 				Gl.glBindTexture(Gl.GL_TEXTURE_2D, b.animgs[b.fullState()].curImgGL()[0]);
 
@@ -1082,8 +1083,8 @@ namespace Planar {
 				//Draw a textured quad
 				Gl.glColor4f(1, 1, 1, 1);
 				Gl.glTexCoord2f(renderm, 0); Gl.glVertex2f(bLoc.X, bLoc.Y);
-				Gl.glTexCoord2f(renderm2, 0); Gl.glVertex2f(bLoc.X + b.animgs[b.state].curImg().Width, bLoc.Y);
-				Gl.glTexCoord2f(renderm2, 1); Gl.glVertex2f(bLoc.X + b.animgs[b.state].curImg().Width, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
+				Gl.glTexCoord2f(renderm2, 0); Gl.glVertex2f(bLoc.X + b.animgs[b.fullState()].curImg().Width, bLoc.Y);
+				Gl.glTexCoord2f(renderm2, 1); Gl.glVertex2f(bLoc.X + b.animgs[b.fullState()].curImg().Width, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
 				Gl.glTexCoord2f(renderm, 1); Gl.glVertex2f(bLoc.X, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
 				Gl.glEnd();
 			}
@@ -1189,6 +1190,8 @@ namespace Planar {
 				Gl.glTexCoord2f(1, 1); Gl.glVertex2f(500, 150);
 				Gl.glTexCoord2f(0, 1); Gl.glVertex2f(100, 150);
 				Gl.glEnd();
+			}
+			if (showMenu && renders.ContainsKey("alias")) {
 				Gl.glBindTexture(Gl.GL_TEXTURE_2D, renders["alias"][0]);
 				Gl.glLoadIdentity();
 				
@@ -1289,6 +1292,7 @@ namespace Planar {
 					i.RotateFlip(RotateFlipType.RotateNoneFlipX);
 				PointF loc = new PointF(b.loc.X - (i.Width - b.size.Width) / 2, b.loc.Y - (i.Height - b.size.Height) / 2);
 				g.DrawImage(i, loc);
+				i.Dispose();
 			}
 			if (debugDraws) {
 				foreach (Boundry b in boundries) {
@@ -1325,16 +1329,21 @@ namespace Planar {
 			if (envShake > 0)
 				g.TranslateTransform(envX, envY);
 			foreach (dust d in dusts)
-				g.FillEllipse(new SolidBrush(d.colour), d.loc.X - 1, d.loc.Y - 1, 2, 2);
+				using (SolidBrush brush = new SolidBrush(d.colour))
+					g.FillEllipse(brush, d.loc.X - 1, d.loc.Y - 1, 2, 2);
 			foreach (fire f in fires)
-				g.FillEllipse(new SolidBrush(f.colour), f.loc.X - 1, f.loc.Y - 1, 2, 2);
+				using (SolidBrush brush = new SolidBrush(f.colour))
+					g.FillEllipse(brush, f.loc.X - 1, f.loc.Y - 1, 2, 2);
 			foreach (fluid f in fluids)
-				g.FillEllipse(new SolidBrush(f.colour), f.loc.X - 1, f.loc.Y - 1, 2, 2);
+				using (SolidBrush brush = new SolidBrush(f.colour))
+					g.FillEllipse(brush, f.loc.X - 1, f.loc.Y - 1, 2, 2);
 			g.ResetTransform();
 			if (player.dead)
-				g.FillRectangle(new SolidBrush(Color.FromArgb(100, 255, 0, 0)), 0, 0, 600, 400);
+				using (SolidBrush brush = new SolidBrush(Color.FromArgb(100, 255, 0, 0)))
+					g.FillRectangle(brush, 0, 0, 600, 400);
 			if (brightness > 0) {
-				g.FillRectangle(new SolidBrush(Color.FromArgb(brightness, 255, 255, 255)), 0, 0, 600, 400);
+				using (SolidBrush brush = new SolidBrush(Color.FromArgb(brightness, 255, 255, 255)))
+					g.FillRectangle(brush, 0, 0, 600, 400);
 				brightness -= 5;
 			}
 			if (!gdiPaintOverride)
@@ -1837,8 +1846,8 @@ namespace Planar {
 					}
 				}
 				if (!collTemp) {
-					while (bodyCollides(player, player.vel.X, 0)) {
-						player.vel.X -= Math.Sign(player.vel.X) / 2f;
+					while (player.vel.X != 0 && bodyCollides(player, player.vel.X, 0)) {
+						player.vel.X -= Math.Sign(player.vel.X) * Math.Min(Math.Abs(player.vel.X), 0.5f);
 						if (Math.Abs(player.vel.X) < 0.01)
 							player.vel.X = (-1) * Math.Sign(player.vel.X);
 					}
@@ -1851,14 +1860,14 @@ namespace Planar {
                 bool dies = false;
                 if (wasVel > player.deathSpeed)
                     dies = true;
-				while (bodyCollides(player, 0, player.vel.Y)) {
-					player.vel.Y -= Math.Sign(player.vel.Y) / 2f;
+				while (player.vel.Y != 0 && bodyCollides(player, 0, player.vel.Y)) {
+					player.vel.Y -= Math.Sign(player.vel.Y) * Math.Min(Math.Abs(player.vel.Y), 0.5f);
 				}
 				player.loc.Y += player.vel.Y;
                 player.vel.Y = 0;
-                addDusts(new PointF(player.loc.X + player.size.Width / 2, player.loc.Y + player.size.Height), (int)wasVel * 40, wasVel, Color.FromArgb(25, 140, 140, 140));
+                addDusts(player, new PointF(player.loc.X + player.size.Width / 2, player.loc.Y + player.size.Height), (int)wasVel * 40, wasVel, Color.FromArgb(25, 140, 140, 140));
                 if (dies) {
-                    addDusts(new PointF(player.loc.X + player.size.Width / 2, player.loc.Y + player.size.Height), (int)wasVel * 40, 20, Color.FromArgb(255, 200, 50, 50));
+                    addDusts(player, new PointF(player.loc.X + player.size.Width / 2, player.loc.Y + player.size.Height), (int)wasVel * 40, 20, Color.FromArgb(255, 200, 50, 50));
                     die(player);
                 }
 			}
@@ -1974,8 +1983,8 @@ namespace Planar {
 					}
 				}
 				if (!collTemp) {
-					while (bodyCollides(b, b.vel.X, 0)) {
-						b.vel.X -= Math.Sign(b.vel.X) / 2f;
+					while (b.vel.X != 0 && bodyCollides(b, b.vel.X, 0)) {
+						b.vel.X -= Math.Sign(b.vel.X) * Math.Min(Math.Abs(b.vel.X), 0.5f);
 					}
 					b.loc.X += b.vel.X;
 					b.vel.X = 0;
@@ -1986,14 +1995,14 @@ namespace Planar {
                 bool dies = false;
                 if (wasVel > b.deathSpeed)
                     dies = true;
-                while (bodyCollides(b, 0, b.vel.Y)) {
-					b.vel.Y -= Math.Sign(b.vel.Y) / 2f;
+                while (b.vel.Y != 0 && bodyCollides(b, 0, b.vel.Y)) {
+					b.vel.Y -= Math.Sign(b.vel.Y) * Math.Min(Math.Abs(b.vel.Y), 0.5f);
 				}
 				b.loc.Y += b.vel.Y;
                 b.vel.Y = 0;
-                addDusts(new PointF(b.loc.X + b.size.Width / 2, b.loc.Y + b.size.Height), (int)wasVel * 40, wasVel, Color.FromArgb(25, 140, 140, 140));
+                addDusts(b, new PointF(b.loc.X + b.size.Width / 2, b.loc.Y + b.size.Height), (int)wasVel * 40, wasVel, Color.FromArgb(25, 140, 140, 140));
                 if (dies) {
-                    addDusts(new PointF(b.loc.X + b.size.Width / 2, b.loc.Y + b.size.Height), (int)wasVel * 40, 20, Color.FromArgb(255, 200, 50, 50));
+                    addDusts(b, new PointF(b.loc.X + b.size.Width / 2, b.loc.Y + b.size.Height), (int)wasVel * 40, 20, Color.FromArgb(255, 200, 50, 50));
                     die(b);
                 }
 			}
@@ -2028,11 +2037,11 @@ namespace Planar {
 				setBodyState(b, "dead");
 			this.Text = b.state;
 		}
-		public void addDusts(PointF loc, int num, float speed, Color colour) {
+		public void addDusts(body b, PointF loc, int num, float speed, Color colour) {
 			for (int i = 0; i < num; i++) {
 				dusts.Add(new dust(
-                    new PointF(loc.X + ((float)rnd.NextDouble() * player.size.Width - player.size.Width / 2), loc.Y),
-                    new PointF(((float)rnd.NextDouble() - 0.5f) * speed + player.vel.X, ((float)rnd.NextDouble() - 0.8f) * speed),
+                    new PointF(loc.X + ((float)rnd.NextDouble() * b.size.Width - b.size.Width / 2), loc.Y),
+                    new PointF(((float)rnd.NextDouble() - 0.5f) * speed + b.vel.X, ((float)rnd.NextDouble() - 0.8f) * speed),
 					colour));
 			}
 		}
@@ -2271,6 +2280,7 @@ namespace Planar {
 			public string stringEq;
 			public int repeat = 0;
 			public bool loopBack = true;
+			public animg source; // what a semiClone shares its images with: kept alive while the clone draws them
 			public void inc() {
 				if (loopBack && runTime == maxRunTime - 1)
 					runTime = repeat;
@@ -2308,6 +2318,8 @@ namespace Planar {
 				retVal.loopBack = loopBack;
 				retVal.maxRunTime = maxRunTime;
 				retVal.repeat = repeat;
+				retVal.source = this;
+				GC.SuppressFinalize(retVal);
 				return retVal;
 			}
 			public animg() {
@@ -2339,7 +2351,8 @@ namespace Planar {
 			}
 			public void empty() {
 				for (int i = imgsGL.Length - 1; i >= 0; i--) {
-					imgs[i].Dispose();
+					if (imgs[i] != null)
+						imgs[i].Dispose();
 				}
 			}
 			~animg() {
@@ -2567,7 +2580,7 @@ namespace Planar {
 					if (line == -1)
 						return;
 					line++;
-					if (line == lines.Length - 1 || lines[line].ToLower().StartsWith("ret")) {
+					if (line >= lines.Length || (line == lines.Length - 1 && lines[line] == "") || lines[line].ToLower().StartsWith("ret")) {
 						line = 0;
 						return;
 					}

@@ -24,12 +24,15 @@ namespace Planar
             textDraw.TextRenderingHint = TextRenderingHint.AntiAlias;
             textDraw.CompositingQuality = CompositingQuality.HighQuality;
             textDraw.Clear(Color.FromArgb(0, 0, 0, 0));
-            textDraw.DrawString(text, font, new SolidBrush(colour), new Point(0, 0), StringFormat.GenericDefault);
+            SolidBrush brush = new SolidBrush(colour);
+            textDraw.DrawString(text, font, brush, new Point(0, 0), StringFormat.GenericDefault);
 
-            uint[] textTexture = funcs.getTexture((Image)texture.Clone());
+            Image clone = (Image)texture.Clone();
+            uint[] textTexture = funcs.getTexture(clone);
 
             textDraw.Dispose();
-            textDraw.Dispose();
+            brush.Dispose();
+            clone.Dispose();
             texture.Dispose();
 
             return textTexture;
@@ -91,7 +94,7 @@ namespace Planar
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_WRAP_T, Gl.GL_CLAMP);
             Gl.glPixelStorei(Gl.GL_UNPACK_ALIGNMENT, 1);
             if (use16bitTextureLimit == true)
-                Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA16, newImg.Width, newImg.Height, 0, Gl.GL_BGRA, Gl.GL_UNSIGNED_BYTE, texData.Scan0);
+                Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA4, newImg.Width, newImg.Height, 0, Gl.GL_BGRA, Gl.GL_UNSIGNED_BYTE, texData.Scan0);
             else
                 Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, newImg.Width, newImg.Height, 0, Gl.GL_BGRA, Gl.GL_UNSIGNED_BYTE, texData.Scan0);
 
