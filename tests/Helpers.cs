@@ -7,7 +7,7 @@ using Planar;
 // draws into the form); keys and clicks reach it through the form's own events.
 public class game : MainForm {
 	public static game make(string startup = "") {
-		string src = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../003_WFplanarPlug"));
+		string src = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Planar"));
 		string dir = Path.Combine(Path.GetTempPath(), "planar-" + Guid.NewGuid());
 		foreach (string f in Directory.GetFiles(Path.Combine(src, "data"), "*", SearchOption.AllDirectories)) {
 			string to = Path.Combine(dir, f.Substring(src.Length + 1));
