@@ -194,12 +194,10 @@ namespace Planar {
 				s = s.Substring(0, s.IndexOf("<rnd>")) + rnd.NextDouble().ToString() + s.Substring(s.IndexOf("<rnd>") + 5);
 			if (s.Contains("[")) {
 				foreach (string key in points.Keys) {
-					string i = key;
-					s = s.Replace("p[" + i + "]", points[i].X + " " + points[i].Y).Replace("p[" + i + ".x]", points[i].X + "").Replace("p[" + i + ".y]", points[i].Y + "");
+					s = s.Replace("p[" + key + "]", points[key].X + " " + points[key].Y).Replace("p[" + key + ".x]", points[key].X + "").Replace("p[" + key + ".y]", points[key].Y + "");
 				}
 				foreach (string key in strings.Keys) {
-					string i = key;
-					s = s.Replace("s[" + i + "]", strings[i]);
+					s = s.Replace("s[" + key + "]", strings[key]);
 				}
 				foreach (body b in bodies)
 					s = s.Replace("b[" + b.name + "]", b.loc.X + " " + b.loc.Y).Replace("b[" + b.name + ".x]", b.loc.X + "").Replace("b[" + b.name + ".y]", b.loc.Y + "");
@@ -728,12 +726,7 @@ namespace Planar {
 						break;
 					case "body_follow":
 						body b4 = getBody(line[1]), b5 = getBody(line[2]);
-						bool followRet;
-						if (b4 == null)
-							followRet = false;
-						else
-							followRet = b5 == null ? false : true;
-						if (!followRet)
+						if (b4 == null || b5 == null)
 							break;
 						if (Math.Abs(b4.loc.X - b5.loc.X) > Math.Abs(b4.vel.X) + b5.size.Width + b4.size.Width) {
 							if (b4.loc.X > b5.loc.X) {
@@ -755,12 +748,7 @@ namespace Planar {
 						break;
 					case "body_flee":
 						body b6 = getBody(line[1]), b7 = getBody(line[2]);
-						bool fleeRet;
-						if (b6 == null)
-							fleeRet = false;
-						else
-							fleeRet = b7 == null ? false : true;
-						if (!fleeRet)
+						if (b6 == null || b7 == null)
 							break;
 						if (b6.loc.X < b7.loc.X) {
 							b6.goLeft = true;
@@ -936,8 +924,7 @@ namespace Planar {
 				case "script_lines":
 					string[] lines = getScript(line[1]).lines;
 					for (int i = 0; i < lines.Length; i++) {
-						string l = lines[i];
-						con.addHistory(l);
+						con.addHistory(lines[i]);
 					}
 					break;
 			}
@@ -1033,8 +1020,7 @@ namespace Planar {
 			Gl.glTranslatef(300 - player.size.Width / 2 - player.loc.X, 200 - player.size.Height / 2 - player.loc.Y, 0);
 			if (envShake > 0)
 				Gl.glTranslatef(envShake * ((float)rnd.NextDouble() - 0.5f), envShake * ((float)rnd.NextDouble() - 0.5f), 0);
-			foreach (obj ob in objs) {
-				obj o = ob;
+			foreach (obj o in objs) {
 				if (!o.foreGround) {
 					if (noBGDraw && o.name == "BG") {
 						continue;
@@ -1092,8 +1078,7 @@ namespace Planar {
 			Gl.glTranslatef(300 - player.size.Width / 2 - player.loc.X, 200 - player.size.Height / 2 - player.loc.Y, 0);
 			if (envShake > 0)
 				Gl.glTranslatef(envX, envY, 0);
-			foreach (obj ob in objs) {
-				obj o = ob;
+			foreach (obj o in objs) {
 				if (o.foreGround) {
 					Gl.glBindTexture(Gl.GL_TEXTURE_2D, o.img.curImgGL()[0]);
 
@@ -1352,8 +1337,7 @@ namespace Planar {
 		public void figureSubState(body b, float offsetX, float offsetY) {
 			bool closeLeft = false, closeRight = false;
 			if (!b.areas.ContainsKey(b.state)) {
-				foreach (Boundry bdr in boundries) {
-					Boundry bd = bdr;
+				foreach (Boundry bd in boundries) {
 					if (bd.type == 0) {
 						if (checkContact(bd.p1, bd.p2, new PointF(b.loc.X + b.legInset, b.loc.Y + b.size.Height + 2), new PointF(b.loc.X + b.legInset, b.loc.Y + b.size.Height - b.legLength))) {
 							closeLeft = true;
@@ -1370,8 +1354,7 @@ namespace Planar {
 			}
 			else {
 				RectangleF r = b.areas[b.state].rects[0];
-				foreach (Boundry bdr in boundries) {
-					Boundry bd = bdr;
+				foreach (Boundry bd in boundries) {
 					if (bd.type == 0) {
 						if (checkContact(bd.p1, bd.p2, new PointF(b.loc.X + r.X + offsetX, b.loc.Y + r.Y + r.Height + offsetY - b.legLength), new PointF(b.loc.X + r.X + offsetX, b.loc.Y + r.Y + r.Height + offsetY + 2))) {
 							closeLeft = true;
@@ -1707,12 +1690,11 @@ namespace Planar {
 				x = (i - e) / (m - b);
 				y = (b * e - m * i) / (b - m);
 			}
-			float px = x, py = y;
-			if (((a1.X >= px && a2.X <= px) || (a1.X <= px && a2.X >= px)) &&
-				((a1.Y <= py && a2.Y >= py) || (a1.Y >= py && a2.Y <= py)) &&
-				((b1.X >= px && b2.X <= px) || (b1.X <= px && b2.X >= px)) &&
-				(((b1.Y <= py && b2.Y >= py) || (b1.Y >= py && b2.Y <= py))))
-				if (b1.Y <= py && b2.Y >= py || b1.Y >= py && b2.Y <= py)
+			if (((a1.X >= x && a2.X <= x) || (a1.X <= x && a2.X >= x)) &&
+				((a1.Y <= y && a2.Y >= y) || (a1.Y >= y && a2.Y <= y)) &&
+				((b1.X >= x && b2.X <= x) || (b1.X <= x && b2.X >= x)) &&
+				(((b1.Y <= y && b2.Y >= y) || (b1.Y >= y && b2.Y <= y))))
+				if (b1.Y <= y && b2.Y >= y || b1.Y >= y && b2.Y <= y)
 					return true;
 			return false;
 		}
@@ -2245,12 +2227,12 @@ namespace Planar {
 			if (editorMode) {
 				if (mouses == 0) {
 					Console.Beep(2000, 100);
-					mouse = new PointF(((float)e.X) + this.player.loc.X - 300 + this.player.size.Width / 2, ((float)e.Y) + this.player.loc.Y - 200 + this.player.size.Height / 2);
+					mouse = new PointF(e.X + this.player.loc.X - 300 + this.player.size.Width / 2, e.Y + this.player.loc.Y - 200 + this.player.size.Height / 2);
 					mouses = 1;
 				}
 				else {
 					Console.Beep(5000, 100);
-					boundries.Add(new Boundry(4, mouse, new PointF(((float)e.X) + this.player.loc.X - 300 + this.player.size.Width / 2, ((float)e.Y) + this.player.loc.Y - 200 + this.player.size.Height / 2)));
+					boundries.Add(new Boundry(4, mouse, new PointF(e.X + this.player.loc.X - 300 + this.player.size.Width / 2, e.Y + this.player.loc.Y - 200 + this.player.size.Height / 2)));
 					mouses = 0;
 				}
 			}
