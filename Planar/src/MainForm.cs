@@ -1789,13 +1789,13 @@ namespace Planar {
 			incAll();
 			draw();
 			if (!player.dead) {
-				if (keysDown[39] || keysDown[68] || keysDown[76]) {
+				if (keysDown[(int)Keys.Right] || keysDown[(int)Keys.D] || keysDown[(int)Keys.L]) {
 					if (player.vel.X < player.maxSpeed)
 						player.vel.X += player.accel;
 					if (player.onGround)
 						setBodyState(player, "run");
 				}
-				else if (keysDown[37] || keysDown[65] || keysDown[74]) {
+				else if (keysDown[(int)Keys.Left] || keysDown[(int)Keys.A] || keysDown[(int)Keys.J]) {
 					if (player.vel.X > -player.maxSpeed)
 						player.vel.X -= player.accel;
 					if (player.onGround)
@@ -1810,7 +1810,7 @@ namespace Planar {
 
 				if (player.onGround)
 					// up
-					if (keysDown[38] || keysDown[87] || keysDown[73]) {
+					if (keysDown[(int)Keys.Up] || keysDown[(int)Keys.W] || keysDown[(int)Keys.I]) {
 						player.vel.Y = -player.jump / player.mass;
 						player.onGround = false;
 					}
@@ -2196,9 +2196,9 @@ namespace Planar {
 				con.Show();
 			}
 			else if (canRotate) {
-				if (e.KeyCode == Keys.Q || keysDown[85])
+				if (e.KeyCode == Keys.Q || keysDown[(int)Keys.U])
 					rotatePlane(-90, new PointF(player.loc.X + player.size.Width / 2, player.loc.Y + player.size.Height / 2));
-				else if (e.KeyCode == Keys.E || keysDown[79])
+				else if (e.KeyCode == Keys.E || keysDown[(int)Keys.O])
 					rotatePlane(90, new PointF(player.loc.X + player.size.Width / 2, player.loc.Y + player.size.Height / 2));
 			}
 			if (editorMode) {
