@@ -1055,23 +1055,23 @@ namespace Planar {
 				else if (b.vel.X > 0)
 					b.flipImg = false;
 				PointF bLoc = new PointF(b.loc.X - (b.animgs[b.fullState()].curImg().Width - b.size.Width) / 2, b.loc.Y - (b.animgs[b.fullState()].curImg().Height - b.size.Height) / 2);
-				float renderm, renderm2;
+				float texLeft, texRight;
 				if (b.flipImg) {
-					renderm = 1;
-					renderm2 = 0;
+					texLeft = 1;
+					texRight = 0;
 				}
 				else{
 					
-					renderm = 0;
-					renderm2 = 1;
+					texLeft = 0;
+					texRight = 1;
 				}
 
 				//Draw a textured quad
 				Gl.glColor4f(1, 1, 1, 1);
-				Gl.glTexCoord2f(renderm, 0); Gl.glVertex2f(bLoc.X, bLoc.Y);
-				Gl.glTexCoord2f(renderm2, 0); Gl.glVertex2f(bLoc.X + b.animgs[b.fullState()].curImg().Width, bLoc.Y);
-				Gl.glTexCoord2f(renderm2, 1); Gl.glVertex2f(bLoc.X + b.animgs[b.fullState()].curImg().Width, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
-				Gl.glTexCoord2f(renderm, 1); Gl.glVertex2f(bLoc.X, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
+				Gl.glTexCoord2f(texLeft, 0); Gl.glVertex2f(bLoc.X, bLoc.Y);
+				Gl.glTexCoord2f(texRight, 0); Gl.glVertex2f(bLoc.X + b.animgs[b.fullState()].curImg().Width, bLoc.Y);
+				Gl.glTexCoord2f(texRight, 1); Gl.glVertex2f(bLoc.X + b.animgs[b.fullState()].curImg().Width, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
+				Gl.glTexCoord2f(texLeft, 1); Gl.glVertex2f(bLoc.X, bLoc.Y + b.animgs[b.fullState()].curImg().Height);
 				Gl.glEnd();
 			}
 			Gl.glLoadIdentity();
@@ -1783,7 +1783,7 @@ namespace Planar {
 				}
 			}
 			timer1.Stop();
-			bool collTemp = false;
+			bool steppedUp = false;
 			if (player.win)
 				setBodyState(player, "win");
 			incAll();
@@ -1820,14 +1820,14 @@ namespace Planar {
 			if (bodyCollides(player, player.vel.X, 0)) {
 				for (float y = 0.5f; y < Math.Abs(player.vel.X); y += 0.5f) {
 					if (!bodyCollides(player, player.vel.X, -y)) {
-                        collTemp = true;
+                        steppedUp = true;
 						player.loc.Y -= y;
 						player.vel.Y -= y;
 						player.onGround = true;
 						break;
 					}
 				}
-				if (!collTemp) {
+				if (!steppedUp) {
 					while (player.vel.X != 0 && bodyCollides(player, player.vel.X, 0)) {
 						player.vel.X -= Math.Sign(player.vel.X) * Math.Min(Math.Abs(player.vel.X), 0.5f);
 						if (Math.Abs(player.vel.X) < 0.01)
@@ -1853,7 +1853,7 @@ namespace Planar {
                     die(player);
                 }
 			}
-			if (!bodyCollides(player, 0, 0.5f) && !collTemp) {
+			if (!bodyCollides(player, 0, 0.5f) && !steppedUp) {
 				player.vel.Y += envGravity;
 				player.onGround = false;
 				setBodyState(player, "fall");
@@ -1926,7 +1926,7 @@ namespace Planar {
 				bodies.Remove(b);
 				return;
 			}
-			bool collTemp = false;
+			bool steppedUp = false;
 			if (!b.dead) {
 				if (b.goRight) {
 					if (b.vel.X < b.maxSpeed)
@@ -1957,14 +1957,14 @@ namespace Planar {
 			if (bodyCollides(b, b.vel.X, 0)) {
 				for (float y = 0.5f; y < Math.Abs(b.vel.X); y += 0.5f) {
 					if (!bodyCollides(b, b.vel.X, -y)) {
-                        collTemp = true;
+                        steppedUp = true;
 						b.loc.Y -= y;
 						b.vel.Y -= y;
 						b.onGround = true;
 						break;
 					}
 				}
-				if (!collTemp) {
+				if (!steppedUp) {
 					while (b.vel.X != 0 && bodyCollides(b, b.vel.X, 0)) {
 						b.vel.X -= Math.Sign(b.vel.X) * Math.Min(Math.Abs(b.vel.X), 0.5f);
 					}
@@ -1988,7 +1988,7 @@ namespace Planar {
                     die(b);
                 }
 			}
-			if (!bodyCollides(b, 0, 0.5f) && !collTemp) {
+			if (!bodyCollides(b, 0, 0.5f) && !steppedUp) {
 				b.vel.Y += envGravity;
 				b.onGround = false;
 				setBodyState(b, "fall");
@@ -2059,12 +2059,12 @@ namespace Planar {
 		}
 		public void fireLoop() {
 			fire f;
-			bool flag;
+			bool removed;
 			for (int i = fires.Count - 1; i >= 0; i--) {
 				if (rnd.Next(20) == 1)
 					fires.RemoveAt(i);
 				else {
-					flag = false;
+					removed = false;
 					f = fires[i];
 					if (f.colour.R > 150)
 						f.colour = Color.FromArgb(f.colour.R - 1, f.colour.G, f.colour.B + 1);
@@ -2084,12 +2084,12 @@ namespace Planar {
 						if (b.type == 0) {
 							if (checkContact(b.p1, b.p2, f.loc, new PointF(f.loc.X + f.vel.X, f.loc.Y + f.vel.Y))) {
 								fires.RemoveAt(i);
-								flag = true;
+								removed = true;
 								break;
 							}
 						}
 					}
-					if (!flag) {
+					if (!removed) {
 						f.loc.X += f.vel.X;
 						f.loc.Y += f.vel.Y;
 					}
@@ -2098,13 +2098,13 @@ namespace Planar {
 		}
 		public void fluidLoop() {
 			fluid f;
-			bool flag;
+			bool removed;
 			for (int i = fluids.Count - 1; i >= 0; i--) {
-				flag = false;
+				removed = false;
 				f = fluids[i];
 				if (f.vel.Y > 2000) {
 					fluids.RemoveAt(i);
-					flag = true;
+					removed = true;
 					continue;
 				}
 				if (f.flamable) {
@@ -2113,11 +2113,11 @@ namespace Planar {
 							if (Math.Abs(fi.loc.X - f.loc.X) + Math.Abs(fi.loc.Y - f.loc.Y) < 4) {
 								fires.Add(new fire(f.loc, new PointF(f.vel.X / 2, f.vel.Y / 2)));
 								fluids.RemoveAt(i);
-								flag = true;
+								removed = true;
 								break;
 							}
 						}
-						if (flag)
+						if (removed)
 							continue;
 					}
 				}
@@ -2127,12 +2127,12 @@ namespace Planar {
 					if (b.type == 0) {
 						if (checkContact(b.p1, b.p2, f.loc, new PointF(f.loc.X + f.vel.X, f.loc.Y + f.vel.Y))) {
 							fluids.RemoveAt(i);
-							flag = true;
+							removed = true;
 							break;
 						}
 					}
 				}
-				if (!flag) {
+				if (!removed) {
 					f.loc.X += f.vel.X;
 					f.loc.Y += f.vel.Y;
 				}

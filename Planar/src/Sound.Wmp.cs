@@ -14,7 +14,7 @@ namespace Planar
             looping = true;
             player.play();
         }
-        void stateChange(int bleh)
+        void stateChange(int newState)
         {
             if (looping && player.playState == WMPLib.WMPPlayState.wmppsStopped)
                 player.play();

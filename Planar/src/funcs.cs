@@ -15,8 +15,8 @@ namespace Planar
         public static bool use16bitTextureLimit = false;
         public static uint[] renderGLText(string text, Font font, Color colour)
         {
-            Size textLength = TextRenderer.MeasureText(text, font);
-            Bitmap texture = new Bitmap(textLength.Width, textLength.Height);
+            Size textSize = TextRenderer.MeasureText(text, font);
+            Bitmap texture = new Bitmap(textSize.Width, textSize.Height);
 
             System.Drawing.Graphics textDraw = System.Drawing.Graphics.FromImage(texture);
             textDraw.CompositingMode = CompositingMode.SourceOver;
