@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Planar;
 using Xunit;
 
-// job 6: the command language's values, loops, conditions and changes
+// the command language's values, loops, conditions and changes
 public class CommandTests {
 
 	[Fact]

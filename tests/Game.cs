@@ -5,7 +5,7 @@ using System.Drawing;
 using Planar;
 using Xunit;
 
-// jobs 1 to 4: start, play, lose and win, the plane's rotation
+// start, play, lose and win, the plane's rotation
 public class GameTests {
 
 	[Fact]

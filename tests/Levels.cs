@@ -4,7 +4,7 @@ using System.Linq;
 using Planar;
 using Xunit;
 
-// job 5: what each group of level-file commands builds
+// what each group of level-file commands builds
 public class LevelTests {
 	[Fact]
 	public void ShapesBuildTheirLines() {

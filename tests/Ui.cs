@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Planar;
 using Xunit;
 
-// jobs 11 to 16: sound, key maps, the console, the menu, the level editor, plug-ins
+// sound, key maps, the console, the menu, the level editor, plug-ins
 public class UiTests {
 
 	// ALSA's own file plugin stands in for a sound card: what is played lands in played.raw

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Planar;
 using Xunit;
 
-// jobs 7 to 10: scripts, triggers, the bodies a level drives, particles
+// scripts, triggers, the bodies a level drives, particles
 public class WorldTests {
 
 	[Fact]
