@@ -760,8 +760,7 @@ namespace Planar {
 						}
 						break;
 					case "rem_body_animg":
-						body b8 = getBody(line[1]);
-						b8.animgs.Remove(line[2]);
+						getBody(line[1]).animgs.Remove(line[2]);
 						break;
 					case "rem_body":
 						for (int i = 0; i < bodies.Count; i++) {

@@ -27,12 +27,10 @@ namespace Planar
             SolidBrush brush = new SolidBrush(colour);
             textDraw.DrawString(text, font, brush, new Point(0, 0), StringFormat.GenericDefault);
 
-            Image clone = (Image)texture.Clone();
-            uint[] textTexture = funcs.getTexture(clone);
+            uint[] textTexture = funcs.getTexture(texture);
 
             textDraw.Dispose();
             brush.Dispose();
-            clone.Dispose();
             texture.Dispose();
 
             return textTexture;
