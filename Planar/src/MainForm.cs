@@ -1830,7 +1830,7 @@ namespace Planar {
 					while (player.vel.X != 0 && bodyCollides(player, player.vel.X, 0)) {
 						player.vel.X -= Math.Sign(player.vel.X) * Math.Min(Math.Abs(player.vel.X), 0.5f);
 						if (Math.Abs(player.vel.X) < 0.01)
-							player.vel.X = (-1) * Math.Sign(player.vel.X);
+							player.vel.X = -Math.Sign(player.vel.X);
 					}
 					player.loc.X += player.vel.X;
 					player.vel.X = 0;

@@ -91,7 +91,7 @@ namespace Planar
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_WRAP_S, Gl.GL_CLAMP);
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_WRAP_T, Gl.GL_CLAMP);
             Gl.glPixelStorei(Gl.GL_UNPACK_ALIGNMENT, 1);
-            if (use16bitTextureLimit == true)
+            if (use16bitTextureLimit)
                 Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA4, newImg.Width, newImg.Height, 0, Gl.GL_BGRA, Gl.GL_UNSIGNED_BYTE, texData.Scan0);
             else
                 Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, newImg.Width, newImg.Height, 0, Gl.GL_BGRA, Gl.GL_UNSIGNED_BYTE, texData.Scan0);
